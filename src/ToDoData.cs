@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ToDoData 
+{
+    public string title = string.Empty;
+    public string url = string.Empty;
+}
