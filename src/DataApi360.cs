@@ -266,8 +266,8 @@ public class DataApi360
         cd.isUpdated = false;
         string hash = Newtonsoft.Json.JsonConvert.SerializeObject(cd);
         // The hash covers every serialised field, content included, so any edit marks the channel
-        // updated.
-        string newHash = "" + hash.GetHashCode();
+        // updated. It must be the same in every process, which string.GetHashCode is not on .NET.
+        string newHash = Convert.ToBase64String(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(hash)));
 
         if (CxApi.IsFirstSession() || CxApi.IsUpdateSession())
         {
