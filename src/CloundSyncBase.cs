@@ -71,6 +71,8 @@ public class CloundSyncBase : MonoBehaviour
 
         UpdateUserDataRequest request = new UpdateUserDataRequest();
         request.Data = new Dictionary<string, string>();
+        List<string> deleteKeys = new List<string>(delete.Keys);
+        request.KeysToRemove = deleteKeys;
         // Only keys still marked false are sent.
         foreach (string k in synced.Keys)
         {
@@ -92,6 +94,10 @@ public class CloundSyncBase : MonoBehaviour
                 foreach (string k in syncKeys)
                 {
                     synced[k] = true;
+                }
+                foreach (string k in deleteKeys)
+                {
+                    delete.Remove(k);
                 }
                 Debug.Log("Syncing COMPLETE");
                 _syncing = false;
@@ -145,7 +151,7 @@ public class CloundSyncBase : MonoBehaviour
 
     public void Sync()
     {
-        if (IsSynced())
+        if (IsSynced() && delete.Count == 0)
         {
             //nothing to do..
             return;
@@ -244,6 +250,7 @@ public class CloundSyncBase : MonoBehaviour
             PlayerPrefs.SetString("[cs]." + key, val);
             PlayerPrefs.Save();
         }
+        delete.Remove(key);
         if (data.ContainsKey(key))
         {
             // Writing the same value again does not mark the key dirty.
@@ -264,6 +271,15 @@ public class CloundSyncBase : MonoBehaviour
 
     public void DeleteValue(string key)
     {
+        // Removed here and from the cache now, and from the server on the next sync.
+        data.Remove(key);
+        synced.Remove(key);
+        if (cacheData)
+        {
+            PlayerPrefs.SetString("[cs]." + key, string.Empty);
+        }
+        delete[key] = true;
+        OnDirty(key);
     }
 
     private void SysLoadSetValue(string key, string val)

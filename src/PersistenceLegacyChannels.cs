@@ -43,7 +43,7 @@ public class PersistenceLegacyChannels : PersistenceHandlerBase
 						// "[channel]" goes into settings and is also parsed as a channel.
 						if ( kvp.Key.Contains( "[sys]" ) )
 						{
-							DataApi360.settings.Add( kvp.Key, kvp.Value );
+							DataApi360.settings[ kvp.Key ] = kvp.Value;
 						}
 						if ( kvp.Key.Contains( "[channel]" ) )
 						{
