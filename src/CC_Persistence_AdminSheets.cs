@@ -56,7 +56,7 @@ public class PersistenceAdminSheets : PersistenceHandlerBase
 						cgname = data ["Title"].ToString ();
 					}
 					if (data.ContainsKey ("Brand")) {
-						brand = data ["BrandID"].ToString ();
+						brand = data ["Brand"].ToString ();
 					}
 					if (data.ContainsKey ("Store")) {
 						store = data ["Store"].ToString ();

@@ -15,22 +15,16 @@ public static class CloudConnectorCore
 
     public static UnityEvent<QueryType, List<string>, List<string>> processedResponseCallback = new UnityEvent<QueryType, List<string>, List<string>>();
 
-    class Table
-    {
-        public string name;
-        public JArray rows;
-    }
-
     /// Answers with the tables' names, in order, and each table's rows as JSON array text.
     public static void GetAllTables(bool fromserver)
     {
         string file = Path.Combine(Stubs.WorkFolder.Sub("CloudConnector"), "spreadsheet.json");
         List<string> names = new List<string>();
         List<string> rows = new List<string>();
-        foreach (Table table in JsonConvert.DeserializeObject<List<Table>>(File.ReadAllText(file)))
+        foreach (JToken table in JArray.Parse(File.ReadAllText(file)))
         {
-            names.Add(table.name);
-            rows.Add(table.rows.ToString(Formatting.None));
+            names.Add((string)table["name"]);
+            rows.Add(table["rows"].ToString(Formatting.None));
         }
         processedResponseCallback.Invoke(QueryType.getAllTables, names, rows);
     }
