@@ -376,7 +376,23 @@ public class DataApi360
 
     public static bool ImportAllTodos(string json)
     {
-        return false;
+        try
+        {
+            SerializationWrapper<List<ToDoData>> data = JsonConvert.DeserializeObject<SerializationWrapper<List<ToDoData>>>(json);
+            if (data.content != null)
+            {
+                todos = data.content;
+            }
+            else
+            {
+                return false;
+            }
+        }
+        catch
+        {
+            return false;
+        }
+        return true;
     }
 
     /// <summary>
