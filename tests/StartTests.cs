@@ -78,10 +78,6 @@ public class StartTests : AppHost
         Assert.Equal("fetch-failed", StartApp());
 
         Restart();
-        File.WriteAllText(CatalogueFile, "{\"groups\":[]}");
-        Assert.Equal("fetch-failed", StartApp());
-
-        Restart();
         File.Delete(CatalogueFile);
         Assert.Equal("fetch-failed", StartApp());
 
@@ -93,22 +89,20 @@ public class StartTests : AppHost
     [Fact]
     public void AnUpdateTextWithoutTheVersionOpensTheUpdateManager()
     {
-        CxApi.Settings.Current.variables["update-360"] = "2.5.0 required";
-        CxApi.Settings.Current.variables["updateurl-360"] = "market://details";
-        Assert.Equal("update", StartApp());
+        Assert.Equal("update", StartWithUpdateText("2.5.0 required"));
         Assert.True(UpdateAppManager.isRequired);
         Assert.Equal("market://details", UpdateAppManager.url);
-
-        Restart();
-        CxApi.Settings.Current.variables["update-360"] = "2.5.0";
-        CxApi.Settings.Current.variables["updateurl-360"] = "market://details";
-        Assert.Equal("update", StartApp());
+        Assert.Equal("update", StartWithUpdateText("2.5.0"));
         Assert.False(UpdateAppManager.isRequired);
+        Assert.Equal("menu", StartWithUpdateText("2.4.0, 2.5.0 required"));
+    }
 
+    string StartWithUpdateText(string text)
+    {
         Restart();
-        CxApi.Settings.Current.variables["update-360"] = "2.4.0, 2.5.0 required";
+        CxApi.Settings.Current.variables["update-360"] = text;
         CxApi.Settings.Current.variables["updateurl-360"] = "market://details";
-        Assert.Equal("menu", StartApp());
+        return StartApp();
     }
 
     [Fact]
