@@ -20,6 +20,7 @@ public class PersistenceAdminSheets : PersistenceHandlerBase
 	public override void Fetch( System.Action<object> resultOK, System.Action<object> failed, bool allowCache=true )
 	{
 #if !MOBILE_INPUT
+		CloudConnectorCore.processedResponseCallback.RemoveListener( ParseData );
 		CloudConnectorCore.processedResponseCallback.AddListener( ParseData );
 		
 		_resultOK = resultOK;

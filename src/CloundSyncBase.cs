@@ -85,11 +85,13 @@ public class CloundSyncBase : MonoBehaviour
             (UpdateUserDataResult result) =>
             {
                 // Keys are copied first because changing a dictionary value while iterating its
-                // Keys breaks the enumerator.
+                // Keys breaks the enumerator. Only keys sent with the value they still hold count
+                // as synced; a change made while the request ran waits for the next sync.
                 List<string> syncKeys = new List<string>();
                 foreach (string k in synced.Keys)
                 {
-                    syncKeys.Add(k);
+                    if (request.Data.ContainsKey(k) && request.Data[k] == data[k])
+                        syncKeys.Add(k);
                 }
                 foreach (string k in syncKeys)
                 {

@@ -455,8 +455,8 @@ public class DataApi360
     private static string FixJsonExport(string json)
     {
         // this is required as my hand rolled NULL to "" ends up null in C# and not string.empty
-
-        return json.Replace("null", "\"\"");
+        // Strings are matched whole, so only null values are replaced and not "null" inside a text.
+        return System.Text.RegularExpressions.Regex.Replace(json, "\"(?:[^\"\\\\]|\\\\.)*\"|null", m => m.Value == "null" ? "\"\"" : m.Value);
     }
     public static bool ImportAllChannelGroups(string json)
     {

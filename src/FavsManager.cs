@@ -487,8 +487,10 @@ public class FavsManager : MonoBehaviour
     }
     rootFileSettings.SetActive(false);
 
-    // Selects the last video of the playlist, which is where a newly added file lands.
-    StartCoroutine(SelectChannelVideo(_currentChannel, DataApi360.favs[_currentChannel].content.Count - 1));
+    // Selects the edited video, or else the last video of the playlist, which is where a newly
+    // added file lands.
+    ChannelData playlist = DataApi360.favs[_currentChannel];
+    StartCoroutine(SelectChannelVideo(_currentChannel, _editFileSettings ? playlist.content.IndexOf(playlist.GetContent(_lastSelectedFilePath)) : playlist.content.Count - 1));
   }
 
   public void ClickCancelAddFile()

@@ -45,6 +45,8 @@ public class PersistenceLegacyFavs : PersistenceHandlerBase
 							if ( !string.IsNullOrEmpty( fav ) )
 							{
 								CCChannelInfo ci = CCChannelInfo.Parse( fav, true, false );
+								if ( ci == null )
+									continue;
 
 								string exported = JsonConvert.SerializeObject( ci );
 								ChannelData chd = JsonConvert.DeserializeObject<ChannelData>( exported );

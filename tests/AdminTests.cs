@@ -60,6 +60,9 @@ public class AdminTests : AppHost
         Assert.Equal(new[] { 6, 5, 3, 2, 1, 0, 4, 0 }, all.content.Select(c => (int)c.type));
         Assert.Equal(new[] { 0, 5, 4, 6, 3, 2, 1, 0 }, all.content.Select(c => (int)c.playerType));
         Assert.Equal("G", DataApi360.channelgroups[0].title);
+        int calls = 0;
+        new PersistenceAdminSheets().Fetch(ok => calls++, null);
+        Assert.Equal(1, calls);
     }
 
     [Fact]

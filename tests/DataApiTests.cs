@@ -30,14 +30,14 @@ public class DataApiTests : AppHost
     public void JsonImportsRoundTripAndBadTextLeavesTheListsAsTheyWere()
     {
         StartApp();
-        DataApi360.favs[0].AddContent("u1", "One");
+        DataApi360.favs[0].AddContent("u1", "Annulled");
         string favs = DataApi360.ExportAllFavs();
         string groups = DataApi360.ExportAllChannelGroups();
         DataApi360.ClearAllData();
 
         Assert.True(DataApi360.ImportAllFavs(favs));
         Assert.True(DataApi360.ImportAllChannelGroups(groups));
-        Assert.Equal("One", DataApi360.favs[0].content[0].title);
+        Assert.Equal("Annulled", DataApi360.favs[0].content[0].title);
         Assert.Equal(new[] { "Featured", "Travel" }, DataApi360.channelgroups.Select(g => g.title));
         foreach (string bad in new[] { "not json", "{\"other\":[]}" })
         {

@@ -151,6 +151,11 @@ public class FavsTests : AppHost
     public void LocalFilesAreAddedOnceEditedAndFollowed()
     {
         Open();
+        fm.ClickFav(playlists.GetChild(1).gameObject);
+        fm.EditVideoSettings("u1", "", ContentData.ContentInfoType.Video2D);
+        fm.ClickConfirmAddFile();
+        Frames(3);
+        Assert.True(Marked(videos, 1));
         fm.ClickFav(playlists.GetChild(2).gameObject);
         string path = ServerFile("PlayFab", "title.json");
         AndroidPicker.pathToPick = path + ".missing";

@@ -39,6 +39,7 @@ namespace UnityEngine.Events
         List<UnityAction<T0, T1, T2>> listeners = new List<UnityAction<T0, T1, T2>>();
 
         public void AddListener(UnityAction<T0, T1, T2> call) { listeners.Add(call); }
+        public void RemoveListener(UnityAction<T0, T1, T2> call) { listeners.Remove(call); }
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
         {
