@@ -65,7 +65,6 @@ public class App42Helper  {
             error =>
             {
                 // Any GetUser error, not only a missing user, leads to creating the user.
-                Exception ex = (Exception)error;
                 Dictionary<string, object> jsonDoc = new Dictionary<string, object>();
                 jsonDoc.Add("empty", true);
                 // Attaches an {"empty": true} doc under "userData" before CreateUser, so the new

@@ -95,12 +95,11 @@ public class ChannelsVRManager : MonoBehaviour
 
     void AddChannelToUI(ChannelData chi, GameObject listItem, int channel)
     {
-        GameObject go = listItem;
         // The slot name holds the channel index; ClickBooth parses it back to pick the channel.
-        go.name = "" + channel;
+        listItem.name = "" + channel;
 
-        Text title = go.GetComponentInChildren<Text>();
-        Image img = go.GetComponent<Image>();
+        Text title = listItem.GetComponentInChildren<Text>();
+        Image img = listItem.GetComponent<Image>();
 
         title.text = chi.title;
 

@@ -403,9 +403,7 @@ public class DataApi360
     {
         try
         {
-            SerializationWrapper<List<ChannelData>> data = new SerializationWrapper<List<ChannelData>>();
-
-            data = JsonConvert.DeserializeObject<SerializationWrapper<List<ChannelData>>>(json);
+            SerializationWrapper<List<ChannelData>> data = JsonConvert.DeserializeObject<SerializationWrapper<List<ChannelData>>>(json);
             if (data.content != null)
             {
                 favs = data.content;
@@ -462,9 +460,7 @@ public class DataApi360
     {
         try
         {
-            SerializationWrapper<List<ChannelGroupData>> data = new SerializationWrapper<List<ChannelGroupData>>();
-
-            data = JsonConvert.DeserializeObject<SerializationWrapper<List<ChannelGroupData>>>(json);
+            SerializationWrapper<List<ChannelGroupData>> data = JsonConvert.DeserializeObject<SerializationWrapper<List<ChannelGroupData>>>(json);
             if (data.content != null)
             {
                 // Replaces the list reference; code still holding the old list keeps the old

@@ -43,7 +43,6 @@ public class PersistenceChannels : PersistenceHandlerBase
 
 		App42Helper.PushGlobalDoc( null, exported, 
 			delegate(object ok) {
-				com.shephertz.app42.paas.sdk.csharp.storage.Storage storageObj = (com.shephertz.app42.paas.sdk.csharp.storage.Storage)ok;
 				if ( resultOK != null ) resultOK( null );
 			},
 			delegate(object fail) {

@@ -60,7 +60,6 @@ public class PersistenceFavs : PersistenceHandlerBase
 
         App42Helper.PushUserDoc(null, exported,
             delegate (object ok) {
-                com.shephertz.app42.paas.sdk.csharp.storage.Storage storageObj = (com.shephertz.app42.paas.sdk.csharp.storage.Storage)ok;
                 ClearCache();
                 if (resultOK != null) resultOK(null);
             },

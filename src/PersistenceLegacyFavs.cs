@@ -34,7 +34,6 @@ public class PersistenceLegacyFavs : PersistenceHandlerBase
 				{
 					int maxFavs = 100;
 					DataApi360.favs.Clear();
-					int loadedFavs = 0;
 					// Slots "[fav]0" to "[fav]100" inclusive are read in order, and missing or
 					// empty slots are skipped, so list order follows slot numbers.
 					for ( int i = 0; i <= maxFavs; i++ )
@@ -52,7 +51,6 @@ public class PersistenceLegacyFavs : PersistenceHandlerBase
 								ChannelData chd = JsonConvert.DeserializeObject<ChannelData>( exported );
 
 								DataApi360.favs.Add( chd );
-								loadedFavs ++;
 							}
 						}
 					}
