@@ -65,19 +65,19 @@ public class PersistenceAdminSheets : PersistenceHandlerBase
 					if (data.ContainsKey ("Color")) {
 						color = data ["Color"].ToString ();
 					}
-					ChannelGroupData cd = new ChannelGroupData ();
-					cd.title = cgname;
-					cd.stores = store;
-					cd.brands = brand;
-					cd.color = color;
+					ChannelGroupData cgd = new ChannelGroupData ();
+					cgd.title = cgname;
+					cgd.stores = store;
+					cgd.brands = brand;
+					cgd.color = color;
 
 					if (!objTypeNames [i].Contains ("~")) {
 						addToFavs = false; //don't auto add
-						DataApi360.channelgroups.Add (cd);
+						DataApi360.channelgroups.Add (cgd);
 					} else {
 						addToFavs = true;
 					}
-					group = cd;
+					group = cgd;
 					continue;
 				}
 				else 

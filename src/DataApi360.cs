@@ -264,10 +264,10 @@ public class DataApi360
         // hash.
         cd.isNew = false;
         cd.isUpdated = false;
-        string hash = Newtonsoft.Json.JsonConvert.SerializeObject(cd);
+        string json = Newtonsoft.Json.JsonConvert.SerializeObject(cd);
         // The hash covers every serialised field, content included, so any edit marks the channel
         // updated. It must be the same in every process, which string.GetHashCode is not on .NET.
-        string newHash = Convert.ToBase64String(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(hash)));
+        string newHash = Convert.ToBase64String(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(json)));
 
         if (CxApi.IsFirstSession() || CxApi.IsUpdateSession())
         {
@@ -542,8 +542,8 @@ public class DataApi360
     /// NOTE - Testing only!
     public static void TestToJson()
     {
-        PersistenceHandlerBase sss = new PersistenceLegacyChannels();
-        sss.Fetch(
+        PersistenceHandlerBase legacyChannels = new PersistenceLegacyChannels();
+        legacyChannels.Fetch(
             result => {
 
                 // serialize one group and import it back

@@ -23,17 +23,17 @@ namespace CurvedUI {
             {
 
                 //by default, we set the beam length to be long
-                float n = 10000;
+                float length = 10000;
 
                 //this ray has cast "long" regardless of user settings
                 RaycastHit infinity_hit;
                 // Casts at most 10000 units; with no hit the beam stays at 10000. On a CurvedUI
                 // surface, only Graphics under the pointer with depth other than -1 shorten it, so
                 // pointing at empty canvas still leaves 10000.
-                if (Physics.Raycast(ray, out infinity_hit, n))
+                if (Physics.Raycast(ray, out infinity_hit, length))
                 {
                     //save the real hit distance
-                    n = Vector3.Distance(infinity_hit.point, transform.position);
+                    length = Vector3.Distance(infinity_hit.point, transform.position);
 
 
                     //if the raycast hit a CurvedUI
@@ -44,12 +44,12 @@ namespace CurvedUI {
                         int hits = infinity_hit.transform.GetComponent<CurvedUIRaycaster>().GetObjectsUnderPointer().FindAll(x => (x.GetComponent<Graphic>() != null && x.GetComponent<Graphic>().depth != -1)).Count;
 
                         //if it did not hit any graphic, the beam stays long; otherwise this is the distance to the CurvedUI surface
-                        n = hits == 0 ? 10000 : Vector3.Distance(infinity_hit.point, transform.position);
+                        length = hits == 0 ? 10000 : Vector3.Distance(infinity_hit.point, transform.position);
                     }
                 }
 
-                // n here is the hit distance, e.g. 3.2 for a hit 3.2 units away.
-                LaserBeamTransform.localScale = CalculationMethods.ModifyZ(LaserBeamTransform.localScale, n);
+                // length here is the hit distance, e.g. 3.2 for a hit 3.2 units away.
+                LaserBeamTransform.localScale = CalculationMethods.ModifyZ(LaserBeamTransform.localScale, length);
             }
 		}
 	}
